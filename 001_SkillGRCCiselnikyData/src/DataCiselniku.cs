@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Skill.GRC.Ciselniky.Data
 {
@@ -29,6 +30,7 @@ namespace Skill.GRC.Ciselniky.Data
         /// 
         /// Pokud jsou data platna v intervalu [PlatnostDatOd, PlatnostDatDo] budou navracena data.
         /// </summary>
+        [JsonProperty("PlatnostDatOd")]
         public DateTime PlatnostOd { get; set; }
 
         /// <summary>
@@ -36,6 +38,7 @@ namespace Skill.GRC.Ciselniky.Data
         /// 
         /// Pokud jsou data platna v intervalu [PlatnostDatOd, PlatnostDatDo] budou navracena data.
         /// </summary>
+        [JsonProperty("PlatnostDatDo")]
         public DateTime PlatnostDo { get; set; }
         
         /// <summary>
