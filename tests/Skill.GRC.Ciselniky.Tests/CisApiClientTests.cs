@@ -49,7 +49,7 @@ public class CisApiClientTests : IClassFixture<StandInServer>
     [Fact]
     public async Task Get_data_from_the_default_uri_box()
     {
-        byte[] reply = await _client.GetByteArrayFromUri("/api/ciselniky/anone?vystupFormat=xml&platnostDatOd=2020-10-10&platnostDatDo=2023-10-10&ciselnikVerze=1&odberatelNazev=Supplier%20s.r.o.");
+        byte[] reply = await _client.GetByteArrayFromUri("/api/ciselniky/anone?vystupFormat=xml&platnostDatOd=2020-10-10&platnostDatDo=2023-10-10&ciselnikVerze=1&odberatelNazev=Supplier%20s.r.o.&odberatelEmail=info%40supplier.example&odberatelAplikaceNazev=Ciselniky&odberatelAplikaceVerze=1.0.0");
 
         Assert.Equal(["anone 1 A", "anone 1 N"], Rows(reply));
     }
