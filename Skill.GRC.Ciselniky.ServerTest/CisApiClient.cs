@@ -82,8 +82,7 @@ internal class CisApiClient
     {
         if (response.IsSuccessStatusCode)
         {
-            var res = await response.Content.ReadAsByteArrayAsync();
-            return res;
+            return await response.Content.ReadAsByteArrayAsync();
         }
 
         // For 503 the body is left unread and only the status and reason appear in the message.

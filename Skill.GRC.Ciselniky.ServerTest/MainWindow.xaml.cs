@@ -342,7 +342,6 @@ public partial class MainWindow : Window
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xmlString);
 
-            StringBuilder sb = new StringBuilder();
             // A plain StringWriter reports UTF-16, which XmlTextWriter would write into an XML
             // declaration. This subclass makes the output declare UTF-8.
             using (StringWriter sw = new StringWriterWithEncoding(Encoding.UTF8))
@@ -352,10 +351,8 @@ public partial class MainWindow : Window
                     xtw.Formatting = System.Xml.Formatting.Indented;
                     doc.WriteTo(xtw);
                 }
-                sb.Append(sw.ToString());
+                return sw.ToString();
             }
-
-            return sb.ToString();
         }
         catch (Exception ex)
         {
@@ -395,14 +392,11 @@ public partial class MainWindow : Window
             {
                 foreach (var child in parentControl.Children)
                 {
-                    if (child is System.Windows.Controls.TextBox)
+                    if (child is System.Windows.Controls.TextBox textBox)
                     {
-                        var textBox = child as System.Windows.Controls.TextBox;
-                        var textBoxValue = textBox.Text;
-
                         // Later edits to the text box have no effect until the radio button is
                         // checked again.
-                        _apiClient.API_URL = textBoxValue;
+                        _apiClient.API_URL = textBox.Text;
                         break;
                     }
                 }
